@@ -39,6 +39,5 @@ int ioctl(int fd, unsigned long request, ...)
         lines &= ~*bits;
         return 0;
     }
-    errno = ENOTTY;
     return result;
 }
