@@ -161,7 +161,6 @@ namespace SDPat.Tests
                 {
                     Choose(form, unit.Port);
                     Choose(form, "/dev/ttyUSB69");
-                    Pump(() => boxes.Count > 0);
                     Assert.Contains("IOException", boxes[0]);
                     Press(form, "spBTN");
                     Assert.Empty(Commands(unit, 0));
