@@ -29,11 +29,13 @@ namespace SDPat
 
         private void portCBO_Click(object sender, EventArgs e)
         {
+            string OPENED = SERIALPORT.IsOpen ? SERIALPORT.PortName : null;
             if (SERIALPORT.IsOpen)
                 SERIALPORT.Close();
             portCBO.Items.Clear();
             foreach (string s in SerialPort.GetPortNames())
                 portCBO.Items.Add(s);
+            portCBO.SelectedItem = OPENED;
         }
 
         private void portCBO_SelectedIndexChanged(object sender, EventArgs e)
@@ -54,7 +56,7 @@ namespace SDPat
 
         private async void spBTN_Click(object sender, EventArgs e)
         {
-            CHANGEPATTERN(2);
+            await CHANGEPATTERN(2);
             if (SERIALPORT.IsOpen)
             {
                 try
@@ -73,7 +75,7 @@ namespace SDPat
 
         private async void dpBTN_Click(object sender, EventArgs e)
         {
-            CHANGEPATTERN(3);
+            await CHANGEPATTERN(3);
             if (SERIALPORT.IsOpen)
             {
                 try
@@ -98,7 +100,7 @@ namespace SDPat
                 SERIALPORT.Close();
         }
 
-        private async void CHANGEPATTERN(int PATTERN)
+        private async Task CHANGEPATTERN(int PATTERN)
         {
             if (SERIALPORT.IsOpen)
             {

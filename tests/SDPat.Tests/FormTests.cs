@@ -142,11 +142,14 @@ namespace SDPat.Tests
                 {
                     ComboBox list = (ComboBox)form.Controls["portCBO"];
                     Assert.Contains(unit.Port, list.Items.Cast<string>());
+                    Choose(form, unit.Port);
                     using (var later = new Unit("/dev/ttyUSB62"))
                     {
                         Assert.DoesNotContain(later.Port, list.Items.Cast<string>());
                         typeof(Control).GetMethod("OnClick", Hidden).Invoke(list, new object[] { EventArgs.Empty });
                         Assert.Contains(later.Port, list.Items.Cast<string>());
+                        Assert.Equal(unit.Port, list.SelectedItem);
+                        Assert.True(PortOf(form).IsOpen);
                     }
                 });
             }
@@ -177,7 +180,7 @@ namespace SDPat.Tests
                 {
                     Choose(form, unit.Port);
                     Press(form, "spBTN");
-                    Assert.Equal(new[] { "pSN2", "pSP16000", "GW", "GW" }, Commands(unit, 4));
+                    Assert.Equal(new[] { "pSN2", "GW", "pSP16000", "GW" }, Commands(unit, 4));
                 });
             }
         }
@@ -192,8 +195,7 @@ namespace SDPat.Tests
                     Choose(form, unit.Port);
                     ((CheckBox)form.Controls["rebootCHK"]).Checked = true;
                     Press(form, "dpBTN");
-                    string received = string.Join(" ", Commands(unit, 6));
-                    Assert.Contains(received, new[] { "pSN3 pSP14550 GW sysreset pSP27050 GW", "pSN3 pSP14550 pSP27050 GW sysreset GW" });
+                    Assert.Equal(new[] { "pSN3", "GW", "sysreset", "pSP14550", "pSP27050", "GW" }, Commands(unit, 6));
                 });
             }
         }
